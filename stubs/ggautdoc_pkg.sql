@@ -17,23 +17,7 @@ CREATE TABLE IF NOT EXISTS ggautdoc_pkg.asignaciones (
 	PRIMARY KEY (empgrupo_cod, emp_cod, documento, serie, opcion, tip_vc)
 );
 
--- Template of a document, whatever its sale/purchase type (sales first).
-CREATE OR REPLACE FUNCTION ggautdoc_pkg.plantilla(p_empgrupo_cod text, p_emp_cod text, p_documento text, p_serie text, p_opcion text)
-RETURNS text LANGUAGE plpgsql STABLE AS $$
-DECLARE
-	v_plantilla text;
-BEGIN
-	SELECT a.plantilla INTO v_plantilla FROM ggautdoc_pkg.asignaciones a
-	WHERE a.empgrupo_cod = p_empgrupo_cod AND a.emp_cod = p_emp_cod AND a.documento = p_documento
-		AND a.serie = p_serie AND a.opcion = p_opcion
-	ORDER BY a.tip_vc DESC LIMIT 1;
-	IF NOT FOUND THEN
-		RAISE EXCEPTION 'No hay plantilla para el documento % de la serie %', p_documento, p_serie;
-	END IF;
-	RETURN v_plantilla;
-END $$;
-
--- Template of a document of the given sale/purchase type.
+-- Template of a document of the given sale/purchase type; with none, of any type (sales first).
 CREATE OR REPLACE FUNCTION ggautdoc_pkg.dame_plantilla(p_empgrupo_cod text, p_emp_cod text, p_documento text, p_serie text, p_opcion text, p_tip_vc text)
 RETURNS text LANGUAGE plpgsql STABLE AS $$
 DECLARE
@@ -41,12 +25,19 @@ DECLARE
 BEGIN
 	SELECT a.plantilla INTO v_plantilla FROM ggautdoc_pkg.asignaciones a
 	WHERE a.empgrupo_cod = p_empgrupo_cod AND a.emp_cod = p_emp_cod AND a.documento = p_documento
-		AND a.serie = p_serie AND a.opcion = p_opcion AND a.tip_vc = p_tip_vc;
+		AND a.serie = p_serie AND a.opcion = p_opcion AND (p_tip_vc IS NULL OR a.tip_vc = p_tip_vc)
+	ORDER BY a.tip_vc DESC LIMIT 1;
 	IF NOT FOUND THEN
-		RAISE EXCEPTION 'No hay plantilla para el documento % de la serie % (%)', p_documento, p_serie, p_tip_vc;
+		RAISE EXCEPTION 'No hay plantilla para el documento % de la serie %', p_documento, p_serie;
 	END IF;
 	RETURN v_plantilla;
 END $$;
+
+-- Template of a document, whatever its sale/purchase type.
+CREATE OR REPLACE FUNCTION ggautdoc_pkg.plantilla(p_empgrupo_cod text, p_emp_cod text, p_documento text, p_serie text, p_opcion text)
+RETURNS text LANGUAGE sql STABLE AS $$
+	SELECT ggautdoc_pkg.dame_plantilla(p_empgrupo_cod, p_emp_cod, p_documento, p_serie, p_opcion, NULL)
+$$;
 
 -- Oracle's one-row table.
 CREATE OR REPLACE VIEW public.dual AS SELECT 'X'::varchar(1) AS dummy;
