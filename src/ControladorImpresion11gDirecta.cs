@@ -111,10 +111,9 @@ namespace Dalrazo.Impresion {
 			// {destype=printer, desname=P1} give
 			// /reports/rwservlet?server=rep&report=alb&userid=...&a=1&destype=printer&desname=P1&copies=1.
 			string url = "/reports/rwservlet?server={0}&report={1}&userid={2}&{3}&{4}&copies=1";
-			// Aggregate without a seed throws InvalidOperationException on an empty dictionary.
-			// Both the template parameters and the destination parameters must therefore contain
-			// at least one entry.
-			string parametros = p_parametros.Select(p => string.Format("{0}={1}", CodificaParametro(p.Key), CodificaParametro(p.Value))).Aggregate((anterior, siguiente) => anterior + "&" + siguiente);
+			// A template may take no parameters, so they are joined with string.Join. The destination
+			// parameters always hold destype, so Aggregate without a seed has an entry to start from.
+			string parametros = string.Join("&", p_parametros.Select(p => string.Format("{0}={1}", CodificaParametro(p.Key), CodificaParametro(p.Value))));
 			string parametrosDestino = p_parametrosDestino.Select(p => string.Format("{0}={1}", CodificaParametro(p.Key), CodificaParametro(p.Value))).Aggregate((anterior, siguiente) => anterior + "&" + siguiente);
 			url = string.Format(url, CodificaParametro(servidorReports), CodificaParametro(p_plantilla), CodificaParametro(uid), parametros, parametrosDestino);
 			return url;
@@ -213,8 +212,9 @@ namespace Dalrazo.Impresion {
 					tipoContenido = datos[0];
 				}
 
-				// The body is always read as UTF-8 text, whatever charset the server declares.
-				using(var lector = new StreamReader(respuesta.GetResponseStream(), Encoding.UTF8)) {
+				// A PDF body is read as ISO-8859-1, which gives one char per byte, so PdfEnMemoria can
+				// give back the same bytes. Any other body is read as UTF-8 text.
+				using(var lector = new StreamReader(respuesta.GetResponseStream(), tipoContenido == "application/pdf" ? Encoding.GetEncoding("ISO-8859-1") : Encoding.UTF8)) {
 					string datosrespuesta = lector.ReadToEnd();
 					if(tipoContenido == "application/pdf") {
 						try {

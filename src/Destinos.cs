@@ -161,14 +161,14 @@ namespace Dalrazo.Impresion {
 		}
 
 		public System.IO.Stream Stream() {
-			// The text is converted back to bytes with ASCII encoding.
-			byte[] byteArray = System.Text.Encoding.ASCII.GetBytes(contenido);
+			// The text holds one char per byte of the PDF (ISO-8859-1), so it is converted back the same way.
+			byte[] byteArray = System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(contenido);
 			var stream = new System.IO.MemoryStream(byteArray);
 			return stream;
 		}
 
 		public void Guarda(string p_ruta) {
-			System.IO.File.WriteAllText(p_ruta, contenido);
+			System.IO.File.WriteAllText(p_ruta, contenido, System.Text.Encoding.GetEncoding("ISO-8859-1"));
 		}
 	}
 }

@@ -27,11 +27,21 @@ namespace Dalrazo.Impresion.Tests {
 			pdf.Guarda(ruta);
 			string texto = Entorno.TextoPdf(ruta);
 			Assert.Contains("Report: PRUEBA", texto);
-			Assert.Contains("p_codigo=A/1 ?", texto);
+			Assert.Contains("p_codigo=A/1 ñ", texto);
 			Assert.Contains("p_numero=7", texto);
 			var leido = new MemoryStream();
 			pdf.Stream().CopyTo(leido);
 			Assert.Equal(File.ReadAllBytes(ruta), leido.ToArray());
+		}
+
+		[Fact]
+		public void PlantillaSinParametros() {
+			var sinParametros = new Dictionary<string, object>();
+			string ruta = Path.Combine(entorno.Carpeta, "sinparametros.pdf");
+			entorno.Controlador().Imprime("PRUEBA", sinParametros, DestinosImpresion.Pdf()).Guarda(ruta);
+			Assert.Contains("Report: PRUEBA", Entorno.TextoPdf(ruta));
+			string traza = Entorno.Traza(() => ControladorImpresion.Obtener(Entorno.Uid, entorno.Url, null).Imprime("PRUEBA", sinParametros, DestinosImpresion.Impresora("IMPRESORA3")));
+			Assert.Contains("Impresión nula: PRUEBA  destype=printer desname=IMPRESORA3", traza);
 		}
 
 		[Fact]

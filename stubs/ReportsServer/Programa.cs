@@ -1,7 +1,7 @@
 // Plain stand-in for the Oracle Reports 11g servlet (/reports/rwservlet), for the tests and the
 // example: it runs no report. It answers as the library expects: a one-page PDF that lists the
-// report name and its parameters, a success page for server files and printers, and an error page
-// with a pre element otherwise.
+// report name and its parameters (text in WinAnsi bytes, as a PDF writer puts it), a success page
+// for server files and printers, and an error page with a pre element otherwise.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -58,11 +58,11 @@ namespace Dalrazo.Impresion.ServidorReports {
 				else if(destino == "localfile")
 					Responde(respuesta, "application/pdf", Pdf(report, consulta));
 				else if(destino == "file") {
-					File.WriteAllText(consulta["desname"], Pdf(report, consulta), Encoding.ASCII);
+					File.WriteAllText(consulta["desname"], Pdf(report, consulta), Encoding.Latin1);
 					Responde(respuesta, "text/html", PaginaExito(report, consulta["desname"]));
 				} else if(destino == "printer") {
 					string fichero = Path.Combine(p_carpeta, string.Format("{0}-{1}.pdf", consulta["desname"], ++trabajos));
-					File.WriteAllText(fichero, Pdf(report, consulta), Encoding.ASCII);
+					File.WriteAllText(fichero, Pdf(report, consulta), Encoding.Latin1);
 					Responde(respuesta, "text/html", PaginaExito(report, fichero));
 				} else
 					Responde(respuesta, "text/html", PaginaError(string.Format("REP-0159: Destino no soportado: {0}", destino)));
@@ -72,7 +72,7 @@ namespace Dalrazo.Impresion.ServidorReports {
 		}
 
 		private static void Responde(HttpListenerResponse p_respuesta, string p_tipo, string p_cuerpo) {
-			byte[] bytes = Encoding.UTF8.GetBytes(p_cuerpo);
+			byte[] bytes = (p_tipo == "application/pdf" ? Encoding.Latin1 : Encoding.UTF8).GetBytes(p_cuerpo);
 			p_respuesta.ContentType = p_tipo == "text/html" ? "text/html; charset=UTF-8" : p_tipo;
 			p_respuesta.ContentLength64 = bytes.Length;
 			p_respuesta.OutputStream.Write(bytes, 0, bytes.Length);
@@ -89,7 +89,7 @@ namespace Dalrazo.Impresion.ServidorReports {
 		}
 
 		/// <summary>
-		/// PDF de una página, solo con caracteres ASCII, con el nombre del report y sus parámetros.
+		/// PDF de una página, con el texto en Latin-1 (WinAnsi), con el nombre del report y sus parámetros.
 		/// </summary>
 		private static string Pdf(string p_report, NameValueCollection p_consulta) {
 			var lineas = new List<string> { "Report: " + p_report };
@@ -103,7 +103,7 @@ namespace Dalrazo.Impresion.ServidorReports {
 				"<< /Type /Catalog /Pages 2 0 R >>",
 				"<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
 				"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
-				"<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
+				"<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>",
 				string.Format("<< /Length {0} >>\nstream\n{1}\nendstream", contenido.Length, contenido),
 			};
 			var pdf = new StringBuilder("%PDF-1.4\n");
@@ -125,7 +125,7 @@ namespace Dalrazo.Impresion.ServidorReports {
 			foreach(char caracter in p_texto) {
 				if(caracter == '\\' || caracter == '(' || caracter == ')')
 					texto.Append('\\');
-				texto.Append(caracter < 32 || caracter > 126 ? '?' : caracter);
+				texto.Append(caracter < 32 || caracter > 255 ? '?' : caracter);
 			}
 			return texto.ToString();
 		}
