@@ -212,9 +212,9 @@ namespace Dalrazo.Impresion {
 					tipoContenido = datos[0];
 				}
 
-				// A PDF body is read as ISO-8859-1, which gives one char per byte, so PdfEnMemoria can
-				// give back the same bytes. Any other body is read as UTF-8 text.
-				using(var lector = new StreamReader(respuesta.GetResponseStream(), tipoContenido == "application/pdf" ? Encoding.GetEncoding("ISO-8859-1") : Encoding.UTF8)) {
+				// A PDF body is read with PdfEnMemoria's encoding, one char per byte, so it can give back
+				// the same bytes. Any other body is read as UTF-8 text.
+				using(var lector = new StreamReader(respuesta.GetResponseStream(), tipoContenido == "application/pdf" ? PdfEnMemoria.Codificacion : Encoding.UTF8)) {
 					string datosrespuesta = lector.ReadToEnd();
 					if(tipoContenido == "application/pdf") {
 						try {

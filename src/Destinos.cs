@@ -154,6 +154,11 @@ namespace Dalrazo.Impresion {
 		}
 	}
 	public class PdfEnMemoria {
+		/// <summary>
+		/// Codificación del texto del PDF: ISO-8859-1, un carácter por cada byte.
+		/// </summary>
+		internal static readonly System.Text.Encoding Codificacion = System.Text.Encoding.GetEncoding("ISO-8859-1");
+
 		private readonly string contenido;
 
 		public PdfEnMemoria(string p_contenido) {
@@ -161,14 +166,13 @@ namespace Dalrazo.Impresion {
 		}
 
 		public System.IO.Stream Stream() {
-			// The text holds one char per byte of the PDF (ISO-8859-1), so it is converted back the same way.
-			byte[] byteArray = System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(contenido);
+			byte[] byteArray = Codificacion.GetBytes(contenido);
 			var stream = new System.IO.MemoryStream(byteArray);
 			return stream;
 		}
 
 		public void Guarda(string p_ruta) {
-			System.IO.File.WriteAllText(p_ruta, contenido, System.Text.Encoding.GetEncoding("ISO-8859-1"));
+			System.IO.File.WriteAllText(p_ruta, contenido, Codificacion);
 		}
 	}
 }
