@@ -110,13 +110,12 @@ namespace Dalrazo.Impresion {
 			// Example: server "rep", template "alb", parameters {a=1} and destination
 			// {destype=printer, desname=P1} give
 			// /reports/rwservlet?server=rep&report=alb&userid=...&a=1&destype=printer&desname=P1&copies=1.
-			string url = "/reports/rwservlet?server={0}&report={1}&userid={2}&{3}&{4}&copies=1";
+			string formato = "/reports/rwservlet?server={0}&report={1}&userid={2}&{3}&{4}&copies=1";
 			// A template may take no parameters, so they are joined with string.Join. The destination
 			// parameters always hold destype, so Aggregate without a seed has an entry to start from.
 			string parametros = string.Join("&", p_parametros.Select(p => string.Format("{0}={1}", CodificaParametro(p.Key), CodificaParametro(p.Value))));
 			string parametrosDestino = p_parametrosDestino.Select(p => string.Format("{0}={1}", CodificaParametro(p.Key), CodificaParametro(p.Value))).Aggregate((anterior, siguiente) => anterior + "&" + siguiente);
-			url = string.Format(url, CodificaParametro(servidorReports), CodificaParametro(p_plantilla), CodificaParametro(uid), parametros, parametrosDestino);
-			return url;
+			return string.Format(formato, CodificaParametro(servidorReports), CodificaParametro(p_plantilla), CodificaParametro(uid), parametros, parametrosDestino);
 		}
 
 		/// <summary>

@@ -21,13 +21,12 @@ namespace Dalrazo.Impresion {
 		}
 
 		private static string DameArgumentos(string p_plantilla, IDictionary<string, object> p_parametros, IDictionary<string, object> p_parametrosDestino) {
-			string url = "{0} {1} {2}";
+			string formato = "{0} {1} {2}";
 			// Values are quoted but not escaped, since this text is only written to the trace. As
 			// in the real controller, a template may take no parameters.
 			string parametros = string.Join(" ", p_parametros.Select(p => string.Format("{0}='{1}'", p.Key, p.Value)));
 			string parametrosDestino = p_parametrosDestino.Select(p => string.Format("{0}={1}", p.Key, p.Value)).Aggregate((anterior, siguiente) => anterior + " " + siguiente);
-			url = string.Format(url, p_plantilla, parametros, parametrosDestino);
-			return url;
+			return string.Format(formato, p_plantilla, parametros, parametrosDestino);
 		}
 	}
 }
