@@ -98,15 +98,14 @@ namespace Dalrazo.Impresion {
 			documento.LoadHtml(contenido);
 			// A document that has both html/head and html/body is treated as a server error page.
 			// Any other content is taken as the PDF.
-			var html = documento.DocumentNode.SelectSingleNode("html/head");
-			var body = documento.DocumentNode.SelectSingleNode("html/body");
-			if(html == null || body == null)
+			var cabecera = documento.DocumentNode.SelectSingleNode("html/head");
+			var cuerpo = documento.DocumentNode.SelectSingleNode("html/body");
+			if(cabecera == null || cuerpo == null)
 				return new PdfEnMemoria(contenido);
 			else {
-				HtmlAgilityPack.HtmlNode informacionError;
 				// The server's error detail is expected inside a pre element. Its inner HTML
 				// becomes the exception message.
-				informacionError = documento.DocumentNode.SelectSingleNode("//*/pre");
+				var informacionError = documento.DocumentNode.SelectSingleNode("//*/pre");
 				if(informacionError != null)
 					throw new Exception(informacionError.InnerHtml);
 				// An HTML page with no pre element still counts as a failure, but without any
@@ -166,9 +165,7 @@ namespace Dalrazo.Impresion {
 		}
 
 		public System.IO.Stream Stream() {
-			byte[] byteArray = Codificacion.GetBytes(contenido);
-			var stream = new System.IO.MemoryStream(byteArray);
-			return stream;
+			return new System.IO.MemoryStream(Codificacion.GetBytes(contenido));
 		}
 
 		public void Guarda(string p_ruta) {
