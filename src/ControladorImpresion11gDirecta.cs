@@ -192,8 +192,7 @@ namespace Dalrazo.Impresion {
 
 			if(!string.IsNullOrEmpty(p_datos)) {
 				// ContentLength must be set before the request stream is opened.
-				int bytes = Encoding.UTF8.GetByteCount(p_datos);
-				peticion.ContentLength = bytes;
+				peticion.ContentLength = Encoding.UTF8.GetByteCount(p_datos);
 				using(var escritor = new StreamWriter(peticion.GetRequestStream())) {
 					escritor.Write(p_datos);
 					escritor.Flush();
@@ -207,8 +206,7 @@ namespace Dalrazo.Impresion {
 				if(datosContentType != null) {
 					// Media-type parameters are dropped before comparing. For example, "text/html;
 					// charset=UTF-8" becomes "text/html".
-					var datos = datosContentType.Split(';');
-					tipoContenido = datos[0];
+					tipoContenido = datosContentType.Split(';')[0];
 				}
 
 				// A PDF body is read with PdfEnMemoria's encoding, one char per byte, so it can give back
