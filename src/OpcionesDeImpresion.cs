@@ -1,6 +1,3 @@
-using HtmlAgilityPack;
-
-
 namespace Dalrazo.Impresion
 {
     /// <summary>

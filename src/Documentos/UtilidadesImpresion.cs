@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Dalrazo.Bd.Llamadas.Funcion;
 using Dalrazo.Bd.Paquetes;
 
 namespace Dalrazo.Impresion.Documentos {
