@@ -37,9 +37,7 @@ namespace Dalrazo.Impresion.Tests {
 		[Fact]
 		public void PlantillaSinParametros() {
 			var sinParametros = new Dictionary<string, object>();
-			string ruta = Path.Combine(entorno.Carpeta, "sinparametros.pdf");
-			entorno.Controlador().Imprime("PRUEBA", sinParametros, DestinosImpresion.Pdf()).Guarda(ruta);
-			Assert.Contains("Report: PRUEBA", Entorno.TextoPdf(ruta));
+			Assert.Contains("Report: PRUEBA", entorno.TextoPdf(entorno.Controlador().Imprime("PRUEBA", sinParametros, DestinosImpresion.Pdf())));
 			string traza = Entorno.Traza(() => ControladorImpresion.Obtener(Entorno.Uid, entorno.Url, null).Imprime("PRUEBA", sinParametros, DestinosImpresion.Impresora("IMPRESORA3")));
 			Assert.Contains("Impresión nula: PRUEBA  destype=printer desname=IMPRESORA3", traza);
 		}
